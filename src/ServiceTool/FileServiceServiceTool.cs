@@ -9,30 +9,25 @@ namespace Advanced.FileProcessing.ServiceTool
     public class FileServiceServiceTool : IFileService
     {
 
-        /// <summary>
-        /// If deserialisation throws, the file stream is not closed because Close is only reached
-        /// on success.
-        /// </summary>
         public object Open(string filename, Type type, FileCompression compression) {
             object ret = null;
             XmlSerializer mySerializer = new XmlSerializer(type);
-            FileStream myFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-
-
-            // The compression flag must match how the file was saved; a plain file opened as GZip
-            // fails in the gzip header check and vice versa.
-            if(compression == FileCompression.GZip)
+            using (FileStream myFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
-                ret = Decompress(myFileStream, mySerializer);
+                // The compression flag must match how the file was saved; a plain file opened as GZip
+                // fails in the gzip header check and vice versa.
+                if(compression == FileCompression.GZip)
+                {
+                    ret = Decompress(myFileStream, mySerializer);
+                }
+                else
+                {
+                    // A null XmlResolver stops the reader from fetching external DTDs or entities
+                    // referenced by the file.
+                    XmlTextReader reader = new XmlTextReader(myFileStream) { XmlResolver = null };
+                    ret = mySerializer.Deserialize(reader);
+                }
             }
-            else
-            {
-                // A null XmlResolver stops the reader from fetching external DTDs or entities
-                // referenced by the file.
-                XmlTextReader reader = new XmlTextReader(myFileStream) { XmlResolver = null };
-                ret = mySerializer.Deserialize(reader);
-            }
-            myFileStream.Close();
             return ret;
         }
 
@@ -49,9 +44,10 @@ namespace Advanced.FileProcessing.ServiceTool
             else
             {
                 // StreamWriter writes UTF-8 and overwrites any existing file.
-                TextWriter WriteFileStream = new StreamWriter(filename);
-                mySerializer.Serialize(WriteFileStream, obj);
-                WriteFileStream.Close();
+                using (TextWriter WriteFileStream = new StreamWriter(filename))
+                {
+                    mySerializer.Serialize(WriteFileStream, obj);
+                }
             }
         }
         private void Compress(FileStream file_stream, XmlSerializer serializer,object obj)
