@@ -17,6 +17,13 @@
 
 static FILE *files[MAX_FILES];
 
+static ssize_t chomp(char *line, ssize_t length)
+{
+    while (length > 0 && (line[length - 1] == '\n' || line[length - 1] == '\r'))
+        line[--length] = '\0';
+    return length;
+}
+
 static char *unix_path(const char *path)
 {
     char *copy = strdup(path), *p;
@@ -36,8 +43,7 @@ void OpenProject(const char *sourceFileName, const char *destinationPath)
     if (!in)
         return;
     while ((length = getline(&line, &size, in)) >= 0) {
-        while (length > 0 && (line[length - 1] == '\n' || line[length - 1] == '\r'))
-            line[--length] = '\0';
+        length = chomp(line, length);
         if (length > 2 && line[0] == '[' && line[length - 1] == ']') {
             char *name = malloc(strlen(destinationPath) + length + 2), *path;
             line[length - 1] = '\0';
@@ -86,14 +92,13 @@ int GetJSONStringForNextRecord(int fileHandle, int *recordId, char **buffer)
     if (fileHandle <= 0 || fileHandle > MAX_FILES || !files[fileHandle - 1])
         return 0;
     while ((length = getline(&line, &size, files[fileHandle - 1])) >= 0) {
+        chomp(line, length);
         id = strtol(line, &json, 10);
         if (json == line)
             continue;
         *recordId = (int)id;
         while (*json == ' ')
             json++;
-        while (length > 0 && (line[length - 1] == '\n' || line[length - 1] == '\r'))
-            line[--length] = '\0';
         free(*buffer);
         *buffer = strdup(json);
         free(line);
