@@ -130,6 +130,7 @@ namespace Advanced.FileProcessing.NCF
             StringBuilder buffer;
 
             ncfFile = null;
+            currentNode = null;
             if (File.Exists(filename))
             {
 
@@ -147,44 +148,57 @@ namespace Advanced.FileProcessing.NCF
                     // per-node loop below walks.
                     OpenRecordFile(ref fileHandle, application_data_path + "\\temp\\SITE");
                     // Only a positive handle counts as opened; CloseRecordFile is still called
-                    // even when it stays -1.
-                    if (fileHandle > 0)
+                    // even when it stays -1, and when a record throws.
+                    try
                     {
-                        ret = GetJSONStringForNextRecord(fileHandle, ref recordId, ref buffer);
-
-                        while (ret)
+                        if (fileHandle > 0)
                         {
-                            DeserialiseRecord((NCFRecordId)recordId, buffer.ToString());
-                            // A fresh buffer per record is allocated because the native call may
-                            // reallocate or replace it.
-                            buffer = new StringBuilder(400);
                             ret = GetJSONStringForNextRecord(fileHandle, ref recordId, ref buffer);
+
+                            while (ret)
+                            {
+                                DeserialiseRecord((NCFRecordId)recordId, buffer.ToString());
+                                // A fresh buffer per record is allocated because the native call may
+                                // reallocate or replace it.
+                                buffer = new StringBuilder(400);
+                                ret = GetJSONStringForNextRecord(fileHandle, ref recordId, ref buffer);
+                            }
                         }
                     }
-                    CloseRecordFile(fileHandle);
+                    finally
+                    {
+                        CloseRecordFile(fileHandle);
+                    }
 
                     // Each node's records live in a file named after the node with a .pcf
                     // extension, for example a node named P1 reads temp\P1.pcf.
                     foreach (FileNode node in ncfFile.Nodes)
                     {
                         string fileName = node.NodeName + ".pcf";
-                        // fileHandle keeps its previous value if the native open does not write
-                        // it, so a failed open could reuse an already closed handle.
+                        // The native open does not write fileHandle when it fails, so it is reset
+                        // first and a failed open is not taken for the already closed handle.
+                        fileHandle = -1;
                         OpenRecordFile(ref fileHandle, application_data_path + "\\temp\\" + fileName);
-                        if (fileHandle > 0)
+                        try
                         {
-                            buffer = new StringBuilder(400);
-                            currentNode = node;
-                            ret = GetJSONStringForNextRecord(fileHandle, ref recordId, ref buffer);
-
-                            while (ret)
+                            if (fileHandle > 0)
                             {
-                                DeserialiseRecord((NCFRecordId)recordId, buffer.ToString());
                                 buffer = new StringBuilder(400);
+                                currentNode = node;
                                 ret = GetJSONStringForNextRecord(fileHandle, ref recordId, ref buffer);
+
+                                while (ret)
+                                {
+                                    DeserialiseRecord((NCFRecordId)recordId, buffer.ToString());
+                                    buffer = new StringBuilder(400);
+                                    ret = GetJSONStringForNextRecord(fileHandle, ref recordId, ref buffer);
+                                }
                             }
                         }
-                        CloseRecordFile(fileHandle);
+                        finally
+                        {
+                            CloseRecordFile(fileHandle);
+                        }
                     }
                   }
                 catch

@@ -29,7 +29,14 @@ namespace Advanced.FileProcessing.Tests
             Assert.Null(files.Open(project + ".missing", null, FileCompression.None));
 
             File.WriteAllText(project, "[SITE]\n0 {\"Protocol\":3}\n");
-            Assert.Null(files.Open(project, null, FileCompression.None));
+            File.WriteAllText(project + ".ncf", "[SITE]\n18 {\"NodeName\":\"N\"}\n[N.pcf]\n2 not json\n");
+            // More failed opens than the stand-in has record files: each must close the one it read.
+            for (int i = 0; i < 16; i++)
+            {
+                Assert.Null(files.Open(project, null, FileCompression.None));
+                Assert.Null(files.Open(project + ".ncf", null, FileCompression.None));
+            }
+            Assert.Equal(2, ((NCFFile)files.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.ncf"), null, FileCompression.None)).Nodes.Count);
 
             Assert.Throws<NotSupportedException>(() => files.Save(project, null, FileCompression.None, new NCFFile()));
         }
