@@ -225,26 +225,26 @@ namespace Advanced.FileProcessing.NCF
                 // field to the current node.
                 case NCFRecordId.PanelDetails:
                     {
-                        FilePanelDetail pd = serializer.Deserialize<FilePanelDetail>(buffer.ToString());
+                        FilePanelDetail pd = serializer.Deserialize<FilePanelDetail>(buffer);
                         currentNode.Protocol = pd.Protocol;
                         break;
                     }
                 case NCFRecordId.PointDetails:
                     {
-                        FilePoint pd = serializer.Deserialize<FilePoint>(buffer.ToString());
+                        FilePoint pd = serializer.Deserialize<FilePoint>(buffer);
                         currentNode.Points.Add(pd);
                         break;
                     }
                 case NCFRecordId.ZoneDetails:
                     {
-                        FileZone zd = serializer.Deserialize<FileZone>(buffer.ToString());
+                        FileZone zd = serializer.Deserialize<FileZone>(buffer);
                         ncfFile.Zones.Add(zd);
                         break;
                     }
 
                 case NCFRecordId.PanelDetails2:
                     {
-                        FilePanelDetail pd = serializer.Deserialize<FilePanelDetail>(buffer.ToString());
+                        FilePanelDetail pd = serializer.Deserialize<FilePanelDetail>(buffer);
                         currentNode.PanelZone = pd.PanelZone;
                         break;
                     }
@@ -252,13 +252,13 @@ namespace Advanced.FileProcessing.NCF
                 // adding nodes during that pass would break the foreach.
                 case NCFRecordId.SiteNode:
                     {
-                        FileNode fn = serializer.Deserialize<FileNode>(buffer.ToString());
+                        FileNode fn = serializer.Deserialize<FileNode>(buffer);
                         ncfFile.Nodes.Add(fn);
                         break;
                     }
                 case NCFRecordId.NetOptions:
                     {
-                        FileNetworkOptions co = serializer.Deserialize<FileNetworkOptions>(buffer.ToString());
+                        FileNetworkOptions co = serializer.Deserialize<FileNetworkOptions>(buffer);
                         currentNode.Sector = co.Sector;
                         break;
                     }
