@@ -258,8 +258,8 @@ namespace Advanced.FileProcessing.NCF
                     }
                 case NCFRecordId.NetOptions:
                     {
-                        FileNetworkOptions co = serializer.Deserialize<FileNetworkOptions>(buffer);
-                        currentNode.Sector = co.Sector;
+                        FileNetworkOptions options = serializer.Deserialize<FileNetworkOptions>(buffer);
+                        currentNode.Sector = options.Sector;
                         break;
                     }
             }
