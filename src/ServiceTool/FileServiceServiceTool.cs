@@ -44,9 +44,9 @@ namespace Advanced.FileProcessing.ServiceTool
             else
             {
                 // StreamWriter writes UTF-8 and overwrites any existing file.
-                using (TextWriter WriteFileStream = new StreamWriter(filename))
+                using (TextWriter writer = new StreamWriter(filename))
                 {
-                    mySerializer.Serialize(WriteFileStream, obj);
+                    mySerializer.Serialize(writer, obj);
                 }
             }
         }
