@@ -60,7 +60,6 @@ namespace Advanced.FileProcessing.ServiceTool
                 // file stream, so the later Close in Save has no further effect.
                 compression.Close();
             }
-            return;
         }
 
         private object Decompress(FileStream file_stream, XmlSerializer serializer)
